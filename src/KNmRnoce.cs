@@ -106,14 +106,11 @@ namespace KNmRnoceBD
                     return System.DBNull.Value;
                 return vRetorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData
-                );
-                if (vRetorno == null)
-                    return System.DBNull.Value;
-                return vRetorno;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception extg)
             {
@@ -566,15 +563,11 @@ namespace KNmRnoceBD
                 pDataOUT = datosout;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] _pDataIn_3;
-                _pDataIn_3 = (object[])pDataIN;
-                object[] datosout;
-                int retorno = com.EjecutarSQL(_pDataIn_3, out datosout, out pStError);
-                pDataOUT = datosout;
-                return retorno;
+                // The server may already have run the statement, so it is not run again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -1,8 +1,10 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 
 using AppServer;
 
@@ -165,17 +167,51 @@ namespace KNmRnoceBD.Tests
             object parametros = DBNull.Value;
             Assert.Empty((object[])cliente.AS_GetRecords("reconexion", -1, out recs, 0, null, ref parametros, ref owner));
 
+            // Mono reports the lost connection as a timeout: the delta is not sent again, but the
+            // session is rebuilt for the next call.
             Reabrir();
             int errores;
-            cliente.AS_ApplyUpdates("reconexion", new object[] { new object[] { 7 } }, -1, out errores, ref owner);
-
-            Reabrir();
-            Assert.Equal(new object[] { new object[] { 7L } }, Sql("SELECT id FROM reconexion"));
+            Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("reconexion", new object[] { new object[] { 7 } }, -1, out errores, ref owner));
+            Assert.Empty(Sql("SELECT id FROM reconexion"));
 
             Reabrir();
             object salida;
             COMException perdida = Assert.Throws<COMException>(() => cliente.Generic(new object[0], out salida));
             Assert.Contains("El tiempo de inactividad ha sido superado", perdida.Message);
+        }
+
+        /// <summary>
+        /// Holds the stand-in's database for two seconds, so a call made meanwhile on a channel
+        /// with a one-second timeout times out after the server has taken it.
+        /// </summary>
+        private Thread Ocupar()
+        {
+            ((IContextChannel)typeof(KNmRnoce).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            object bloqueo = typeof(Servidor).GetField("bloqueo", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ManualResetEvent tomado = new ManualResetEvent(false);
+            Thread ocupado = new Thread(() => { lock (bloqueo) { tomado.Set(); Thread.Sleep(2000); } });
+            ocupado.Start();
+            tomado.WaitOne();
+            return ocupado;
+        }
+
+        [Fact]
+        public void Tras_un_tiempo_de_espera_los_cambios_no_se_repiten()
+        {
+            Ingresar();
+            Sql("CREATE TABLE espera (id)");
+
+            Thread ocupado = Ocupar();
+            int errores;
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("espera", new object[] { new object[] { 1 } }, -1, out errores, ref owner)).Message);
+            ocupado.Join();
+
+            ocupado = Ocupar();
+            object salida;
+            string error;
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "INSERT INTO espera VALUES (2)" }, out salida, out error)).Message);
+            ocupado.Join();
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Sql("SELECT id FROM espera ORDER BY id"));
         }
 
         [Fact]
