@@ -91,7 +91,7 @@ namespace KNmRnoceBD
                 // COM callers get DBNull instead of a null reference when the server returns
                 // nothing.
                 if (vRetorno == null)
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 return vRetorno;
             }
             catch (FaultException ex)
@@ -103,7 +103,7 @@ namespace KNmRnoceBD
                 InicializaServer();
                 vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (vRetorno == null)
-                    return System.DBNull.Value;
+                    return DBNull.Value;
                 return vRetorno;
             }
             catch (TimeoutException e)
@@ -135,7 +135,7 @@ namespace KNmRnoceBD
             if (Params is DBNull)
                 Params = "";
             object[] CParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 CParams = (object[])Params;
             }
@@ -331,9 +331,8 @@ namespace KNmRnoceBD
             try
             {
                 g_data_in = p_data_in;
-                object[] datoin = (object[])p_data_in;
                 object[] datosout;
-                int retorno = com.ProgramLogin(datoin, out datosout, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out datosout, out p_txtError);
                 p_data_out = datosout;
                 return retorno;
             }
@@ -409,8 +408,7 @@ namespace KNmRnoceBD
         {
             try
             {
-                DateTime retorno = com.BuscarFechaServidor();
-                return retorno;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException e)
@@ -459,10 +457,8 @@ namespace KNmRnoceBD
         {
             try
             {
-                object[] _pArrPrograma;
-                _pArrPrograma = (object[])pArrPrograma;
                 object[] datosout;
-                com.BuscarPathProgramaArreglo(_pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datosout);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datosout);
                 pDataOUT = datosout;
 
             }
@@ -488,9 +484,7 @@ namespace KNmRnoceBD
         {
             try
             {
-                object[] datos= (object[])pDataIN;
-                int retorno = com.GenerarRMT(datos);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException e)
@@ -515,9 +509,7 @@ namespace KNmRnoceBD
         {
             try
             {
-                object[] _pDataIn;
-                _pDataIn = (object[])pDataIN;
-                com.AsignaEmpresa(_pDataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -542,10 +534,8 @@ namespace KNmRnoceBD
             try
             {
 
-                object[] _pDataIn;
-                _pDataIn = (object[])pDataIN;
                 object[] datosout;
-                int retorno = com.EjecutarSQL(_pDataIn, out datosout, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out datosout, out pStError);
                 pDataOUT = datosout;
                 return retorno;
             }
@@ -556,10 +546,8 @@ namespace KNmRnoceBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] _pDataIn_2;
-                _pDataIn_2 = (object[])pDataIN;
                 object[] datosout;
-                int retorno = com.EjecutarSQL(_pDataIn_2, out datosout, out pStError);
+                int retorno = com.EjecutarSQL((object[])pDataIN, out datosout, out pStError);
                 pDataOUT = datosout;
                 return retorno;
             }
@@ -589,7 +577,7 @@ namespace KNmRnoceBD
         {
             if (com != null)
             {
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
