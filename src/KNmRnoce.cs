@@ -46,7 +46,7 @@ namespace KNmRnoceBD
         /// Text reported to COM callers when the session has timed out or the connection dropped
         /// and the call is not retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         private object g_data_in;
         private object g_data_out;
@@ -110,7 +110,7 @@ namespace KNmRnoceBD
             {
                 InicializaServer();
                 // The server may already have applied the delta, so it is not sent again.
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception extg)
             {
@@ -209,7 +209,7 @@ namespace KNmRnoceBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -233,7 +233,7 @@ namespace KNmRnoceBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -259,7 +259,7 @@ namespace KNmRnoceBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -284,7 +284,7 @@ namespace KNmRnoceBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -313,7 +313,7 @@ namespace KNmRnoceBD
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -388,11 +388,11 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException ec)
             {
-                throw new COMException(ec.GetType().FullName + Message);
+                throw new COMException(ec.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException et)
             {
-                throw new COMException(et.GetType().FullName + Message);
+                throw new COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -417,12 +417,12 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -441,11 +441,11 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -468,11 +468,11 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -493,11 +493,11 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -517,11 +517,11 @@ namespace KNmRnoceBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -555,7 +555,7 @@ namespace KNmRnoceBD
             {
                 InicializaServer();
                 // The server may already have run the statement, so it is not run again.
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
